@@ -136,7 +136,7 @@ namespace SyveNor
             }
 
             bool printingCanceled = false;
-            for (; i < linesPerPage; i++)
+            for (; i < (int)linesPerPage; i++)
             {
                 // Reaching the range limit ends the job even though the host still has lines.
                 if (m_TotalprintedLines >= EndLine)
