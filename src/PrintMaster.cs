@@ -167,7 +167,7 @@ namespace SyveNor
             }
             // Another page is requested only while the host keeps supplying lines and the range
             // limit has not been hit.
-            if (line != null && !printingCanceled)
+            if (line != null && !printingCanceled && m_TotalprintedLines < EndLine)
             {
                 ev.HasMorePages = true;
             }

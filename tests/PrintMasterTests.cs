@@ -110,22 +110,22 @@ namespace SyveNor.Tests
         public void PrintsAPageRangeByDocumentLineNumber()
         {
             PrintMaster doc = NewDocument(300);
-            doc.Print();
-            List<int> all = Requested();
-
-            m_requests.Clear();
             doc.PrinterSettings.PrintRange = PrintRange.SomePages;
             doc.PrinterSettings.FromPage = 2;
             doc.PrinterSettings.ToPage = 3;
             doc.Print();
-            Assert.Equal(all.GetRange(m_pageEnds[0], m_pageEnds[2] - m_pageEnds[0]), Requested());
+            // Pages 2 and 3 and no blank page after them.
+            Assert.Equal(2, m_pageEnds.Count);
+            Assert.Equal(Enumerable.Range(m_linesFit, 2 * m_linesFit), Requested());
 
             // A FromPage of 0 or less counts as page 1.
             m_requests.Clear();
+            m_pageEnds.Clear();
             doc.PrinterSettings.FromPage = 0;
             doc.PrinterSettings.ToPage = 1;
             doc.Print();
-            Assert.Equal(all.GetRange(0, m_pageEnds[0]), Requested());
+            Assert.Single(m_pageEnds);
+            Assert.Equal(Enumerable.Range(0, m_linesFit), Requested());
         }
 
         [Fact]
