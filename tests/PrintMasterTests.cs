@@ -17,8 +17,9 @@ namespace SyveNor.Tests
         // Every request the host saw, and the request count at the end of each page.
         private readonly List<RequestFormattedLineEventArgs> m_requests = new List<RequestFormattedLineEventArgs>();
         private readonly List<int> m_pageEnds = new List<int>();
-        // The number of lines the font fits between the margins of the last page.
+        // The number of lines the font fits between the margins of the last page, and the margins.
         private int m_linesFit;
+        private Rectangle m_margins;
 
         private PrintMaster NewDocument(int lineCount)
         {
@@ -33,6 +34,7 @@ namespace SyveNor.Tests
             {
                 m_pageEnds.Add(m_requests.Count);
                 m_linesFit = (int)(e.MarginBounds.Height / doc.Font.GetHeight(e.Graphics));
+                m_margins = e.MarginBounds;
             };
             return doc;
         }
@@ -40,6 +42,26 @@ namespace SyveNor.Tests
         private List<int> Requested()
         {
             return m_requests.Select(r => r.LineNumber).ToList();
+        }
+
+        // The left, top and bottom edges of the dark pixels of a page image.
+        private static Rectangle Ink(Image image)
+        {
+            Bitmap page = new Bitmap(image);
+            int left = page.Width, top = page.Height, bottom = 0;
+            for (int y = 0; y < page.Height; y++)
+            {
+                for (int x = 0; x < page.Width; x++)
+                {
+                    if (page.GetPixel(x, y).GetBrightness() < 0.5f)
+                    {
+                        left = System.Math.Min(left, x);
+                        top = System.Math.Min(top, y);
+                        bottom = y;
+                    }
+                }
+            }
+            return Rectangle.FromLTRB(left, top, left, bottom);
         }
 
         // Answers the open modal dialog from a timer on its message loop, at every tick until the
@@ -98,6 +120,12 @@ namespace SyveNor.Tests
 
             Assert.Equal(Enumerable.Range(0, 151), Requested());
             Assert.Equal(new[] { m_linesFit, 2 * m_linesFit, 151 }, m_pageEnds);
+            // A full page's lines run from the top margin down to the bottom one.
+            Rectangle ink = Ink(((PreviewPrintController)doc.PrintController).GetPreviewPageInfo()[0].Image);
+            int lineHeight = m_margins.Height / m_linesFit;
+            Assert.InRange(ink.Left, m_margins.Left, m_margins.Left + lineHeight);
+            Assert.InRange(ink.Top, m_margins.Top, m_margins.Top + lineHeight);
+            Assert.InRange(ink.Bottom, m_margins.Bottom - 2 * lineHeight, m_margins.Bottom);
 
             // The second job prints to the PDF queue.
             m_requests.Clear();
