@@ -161,8 +161,10 @@ namespace SyveNor
                 }
 
                 height = y + i * m_Font.GetHeight(ev.Graphics);
-                StringFormat strFormat = new StringFormat();
-                ev.Graphics.DrawString(line, m_Font, Brushes.Black, x, height, strFormat);
+                using (StringFormat strFormat = new StringFormat())
+                {
+                    ev.Graphics.DrawString(line, m_Font, Brushes.Black, x, height, strFormat);
+                }
                 m_TotalprintedLines++;
             }
             // Another page is requested only while the host keeps supplying lines and the range
@@ -176,6 +178,18 @@ namespace SyveNor
                 ev.HasMorePages = false;
             }
             base.OnPrintPage(ev);
+        }
+
+        // The dialogs are this document's own, so they go with it.
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                m_pageSetupDialog.Dispose();
+                m_printPreview.Dispose();
+                m_printDialog.Dispose();
+            }
+            base.Dispose(disposing);
         }
 
         public void ShowPageSetup(bool allowSelection, string documentName)

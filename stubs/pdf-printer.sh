@@ -14,9 +14,10 @@ if [ -n "$missing" ]; then
     DEBIAN_FRONTEND=noninteractive apt-get install -y --no-install-recommends $missing
 fi
 
-if ! pgrep -x cupsd >/dev/null; then
+running() { [ "$(lpstat -r 2>/dev/null)" = "scheduler is running" ]; }
+if ! running; then
     cupsd
-    for i in $(seq 50); do lpstat -r >/dev/null 2>&1 && break; sleep 0.2; done
+    for i in $(seq 50); do running && break; sleep 0.2; done
 fi
 
 if ! lpstat -p PDF >/dev/null 2>&1; then
