@@ -101,7 +101,7 @@ namespace SyveNor
         protected override void OnPrintPage(PrintPageEventArgs ev)
         {
             float linesPerPage = 0;
-            float height = 0;
+            float yPos = 0;
             int i = 0;
             float x = ev.MarginBounds.Left;
             float y = ev.MarginBounds.Top;
@@ -160,10 +160,10 @@ namespace SyveNor
                     break;
                 }
 
-                height = y + i * m_Font.GetHeight(ev.Graphics);
+                yPos = y + i * m_Font.GetHeight(ev.Graphics);
                 using (StringFormat strFormat = new StringFormat())
                 {
-                    ev.Graphics.DrawString(line, m_Font, Brushes.Black, x, height, strFormat);
+                    ev.Graphics.DrawString(line, m_Font, Brushes.Black, x, yPos, strFormat);
                 }
                 m_TotalprintedLines++;
             }
